@@ -142,7 +142,7 @@ namespace MDSM22_Monitor
                 }
 
                 // Verify checksum
-                if (!VerifyChecksum(buffer, 1, totalLength - 2, buffer[totalLength - 2]))
+                if (!VerifyChecksum(buffer, 1, totalLength - 3, buffer[totalLength - 2]))
                 {
                     Console.WriteLine("[DEBUG] Checksum failed!");
                     return null;
@@ -177,7 +177,7 @@ namespace MDSM22_Monitor
                 }
 
                 // Verify checksum
-                if (!VerifyChecksum(buffer, 1, totalLen - 2, buffer[totalLen - 2]))
+                if (!VerifyChecksum(buffer, 1, totalLen - 3, buffer[totalLen - 2]))
                 {
                     return null;
                 }
@@ -212,7 +212,7 @@ namespace MDSM22_Monitor
                     return null;
                 }
 
-                if (!VerifyChecksum(buffer, 1, totalLen - 2, buffer[totalLen - 2]))
+                if (!VerifyChecksum(buffer, 1, totalLen - 3, buffer[totalLen - 2]))
                 {
                     return null;
                 }

@@ -24,6 +24,29 @@ namespace MDSM22_Monitor.Tests
         }
 
         [Fact]
+        public void FullStatusRaisesItsFieldsAndAChangedByteRaisesNothing()
+        {
+            using var line = new PtyLine();
+            var device = line.Connect(ProtocolType.MDSM22);
+            var packets = PtyLine.Collect<BasicPacket>(h => device.OnBasicPacketReceived += h);
+            byte[] frame = Frames.FullStatus();
+
+            line.Send(frame);
+
+            BasicPacket packet = PtyLine.Next(packets);
+            Assert.Equal(88, packet.Speed);
+            Assert.Equal(0x15, packet.DSMEvent);
+            Assert.Equal("DAVID", packet.DriverName);
+            Assert.Equal(32085300, packet.Latitude);
+            Assert.Equal(-34781800, packet.Longitude);
+            Assert.Equal(new[] { 2026, 12, 13, 10, 20, 30 }, new int[] { packet.Year, packet.Month, packet.Day, packet.Hour, packet.Minute, packet.Second });
+
+            frame[20] ^= 0x01;
+            line.Send(frame);
+            Assert.False(packets.TryTake(out _, PtyLine.Quiet));
+        }
+
+        [Fact]
         public void SnapshotPartsJoinIntoCompleteImageAndListenOnlySendsNothing()
         {
             using var line = new PtyLine();

@@ -45,6 +45,23 @@ namespace MDSM22_Monitor.Tests
             return frame.ToArray();
         }
 
+        /// <summary>
+        /// The 41-byte full status frame: speed 88, DSM event 0x15, driver "DAVID", latitude
+        /// 32085300, longitude -34781800, 2026-12-13 10:20:30.
+        /// </summary>
+        public static byte[] FullStatus()
+        {
+            var frame = new byte[41];
+            new byte[] { 0x5B, 0x79, 0x42, 0x54, 88 }.CopyTo(frame, 0);
+            frame[8] = 0x15;
+            Encoding.ASCII.GetBytes("DAVID").CopyTo(frame, 9);
+            new byte[] { 0x01, 0xE9, 0x95, 0x34, 0xFD, 0xED, 0x45, 0x98 }.CopyTo(frame, 21);
+            new byte[] { 0x07, 0xEA, 12, 13, 10, 20, 30 }.CopyTo(frame, 30);
+            frame[39] = Checksum(frame, 1, 38);
+            frame[40] = 0x5F;
+            return frame;
+        }
+
         public static byte[] Escape(byte[] data)
         {
             return data.SelectMany(b => b == 0x3C ? new byte[] { 0x10, 0x01 }
