@@ -282,6 +282,7 @@ namespace MDSM22_Monitor
                         edaPacket.ContainsImage = true;
                         edaPacket.ImageData = new byte[packetData.Length - jpegStart];
                         Array.Copy(packetData, jpegStart, edaPacket.ImageData, 0, edaPacket.ImageData.Length);
+                        edaPacket.ImageData = UnescapeData(edaPacket.ImageData);
                         Log($"[EDA Protocol] 📸 מצאתי JPEG! מתחיל במיקום {jpegStart}, גודל: {edaPacket.ImageData.Length} bytes");
 
                         // Check if JPEG is ended (FF D9 marker)

@@ -92,6 +92,23 @@ namespace MDSM22_Monitor.Tests
         }
 
         [Fact]
+        public void EdaSinglePacketImageIsUnescaped()
+        {
+            using var line = new PtyLine();
+            var device = line.Connect(ProtocolType.EDA);
+            var packets = PtyLine.Collect<EDAPacket>(h => device.OnEDAPacketReceived += h);
+            var images = PtyLine.Collect<byte[]>(h => device.OnSnapshotComplete += h);
+            byte[] image = Frames.Jpeg(535);
+
+            line.Send(Frames.Eda(Frames.Escape(image)));
+
+            Assert.Equal(image, PtyLine.Next(images));
+            EDAPacket packet = PtyLine.Next(packets);
+            Assert.True(packet.ContainsImage);
+            Assert.False(packet.IsMultiPacketImage);
+        }
+
+        [Fact]
         public void EdaMultiPartImageIsJoinedUnescapedAndTrimmed()
         {
             using var line = new PtyLine();
