@@ -356,6 +356,7 @@ namespace MDSM22_Monitor
         public void ResetImageStream()
         {
             currentImageStream = new MemoryStream();
+            edaProtocol?.ResetImageBuffers();
             SnapshotPacketsReceived = 0;
             SnapshotTotalPackets = 0;
         }

@@ -613,6 +613,14 @@ namespace MDSM22_Monitor
         }
 
         /// <summary>
+        /// Drop the parts of every image not yet complete
+        /// </summary>
+        public void ResetImageBuffers()
+        {
+            imageBuffers.Clear();
+        }
+
+        /// <summary>
         /// Create ACK packet to send to EDA
         /// ACK format: 3C FF FF FF 3E
         /// </summary>

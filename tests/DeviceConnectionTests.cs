@@ -137,6 +137,23 @@ namespace MDSM22_Monitor.Tests
         }
 
         [Fact]
+        public void ResetDropsEdaPartsSoTheyAreNotJoinedIntoTheNextImage()
+        {
+            using var line = new PtyLine();
+            var device = line.Connect(ProtocolType.EDA);
+            var packets = PtyLine.Collect<EDAPacket>(h => device.OnEDAPacketReceived += h);
+            var images = PtyLine.Collect<byte[]>(h => device.OnCompleteImageReceived += h);
+
+            line.Send(Frames.Eda(Encoding.ASCII.GetBytes("10,7,1,2,AAAA")));
+            PtyLine.Next(packets);
+            device.ResetImageStream();
+            line.Send(Frames.Eda(Encoding.ASCII.GetBytes("10,7,2,2,BBBB")));
+            PtyLine.Next(packets);
+
+            Assert.Empty(images);
+        }
+
+        [Fact]
         public void ConnectToMissingPortFailsWithLoggedReason()
         {
             var device = new DeviceConnection("MDSM-22", true, ProtocolType.MDSM22);
