@@ -124,9 +124,9 @@ namespace MDSM22_Monitor
                 }
 
                 // The frame is STX, TYPE1, TYPE2, length byte, then the data, the checksum and the
-                // ETX. With 10 data bytes that gives 5 + 10 = 15 bytes, ETX at index 14 and
-                // checksum at index 13.
-                int totalLength = 5 + dataLength;
+                // ETX. With 10 data bytes that gives 6 + 10 = 16 bytes, ETX at index 15 and
+                // checksum at index 14.
+                int totalLength = 6 + dataLength;
 
                 if (buffer.Length < totalLength)
                 {
@@ -163,7 +163,7 @@ namespace MDSM22_Monitor
                 // Settings packet - verify STX, TYPE1, TYPE2 are already verified
                 byte dataLen = buffer[3];
                 Console.WriteLine($"[DEBUG] Settings packet - data length: {dataLen}");
-                int totalLen = 5 + dataLen;
+                int totalLen = 6 + dataLen;
 
                 if (buffer.Length < totalLen)
                 {

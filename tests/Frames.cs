@@ -52,7 +52,7 @@ namespace MDSM22_Monitor.Tests
         public static byte[] FullStatus()
         {
             var frame = new byte[41];
-            new byte[] { 0x5B, 0x79, 0x42, 0x54, 88 }.CopyTo(frame, 0);
+            new byte[] { 0x5B, 0x79, 0x42, 0x53, 88 }.CopyTo(frame, 0);
             frame[8] = 0x15;
             Encoding.ASCII.GetBytes("DAVID").CopyTo(frame, 9);
             new byte[] { 0x01, 0xE9, 0x95, 0x34, 0xFD, 0xED, 0x45, 0x98 }.CopyTo(frame, 21);

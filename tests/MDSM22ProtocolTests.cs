@@ -15,7 +15,7 @@ namespace MDSM22_Monitor.Tests
             protocol.OnSettingsReceived += p => settings = p;
             protocol.OnExtensionPacketReceived += p => extension = p;
             var frame = new byte[51];
-            new byte[] { 0x5B, 0x79, 0x54, 46, 3, 2, 1 }.CopyTo(frame, 0);
+            new byte[] { 0x5B, 0x79, 0x54, 45, 3, 2, 1 }.CopyTo(frame, 0);
             new byte[] { 0x07, 0xEA, 12, 13 }.CopyTo(frame, 15);
             frame[28] = 2;
             Encoding.ASCII.GetBytes("DAVID").CopyTo(frame, 29);
