@@ -78,7 +78,12 @@ namespace MDSM22_Monitor
 
                 // SHORT STATUS PACKET HANDLING
                 // Pattern: 5B 79 41 81 5F (5 bytes total)
-                if (buffer.Length >= 5 && buffer[4] == 0x5F)
+                // A full packet whose speed byte is 0x5F also has 0x5F at index 4, so it is taken
+                // as short only when the buffer does not already hold a whole valid full frame.
+                int fullLength = 6 + (byte)(buffer[3] - 0x30);
+                bool isFullFrame = buffer.Length >= fullLength && buffer[fullLength - 1] == ETX_BASIC &&
+                                   VerifyChecksum(buffer, 1, fullLength - 3, buffer[fullLength - 2]);
+                if (buffer.Length >= 5 && buffer[4] == 0x5F && !isFullFrame)
                 {
                     Console.WriteLine("[DEBUG] Short status packet (5 bytes)");
 

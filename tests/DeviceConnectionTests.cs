@@ -41,7 +41,13 @@ namespace MDSM22_Monitor.Tests
             Assert.Equal(-34781800, packet.Longitude);
             Assert.Equal(new[] { 2026, 12, 13, 10, 20, 30 }, new int[] { packet.Year, packet.Month, packet.Day, packet.Hour, packet.Minute, packet.Second });
 
-            frame[20] ^= 0x01;
+            // Speed 95 is 0x5F, the byte that ends a short status.
+            frame[4] = 0x5F;
+            frame[39] = Frames.Checksum(frame, 1, 38);
+            line.Send(frame);
+            Assert.Equal(0x5F, PtyLine.Next(packets).Speed);
+
+            frame[4] = 88;
             line.Send(frame);
             Assert.False(packets.TryTake(out _, PtyLine.Quiet));
         }
