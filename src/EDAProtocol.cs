@@ -417,6 +417,9 @@ namespace MDSM22_Monitor
             // Initialize buffer for this frame if needed
             if (!imageBuffers.ContainsKey(frameNumber))
             {
+                // Frames arrive one after another, so a frame still buffered here lost a part and
+                // can never be completed; dropping it keeps its parts out of a reused frame number.
+                imageBuffers.Clear();
                 imageBuffers[frameNumber] = new Dictionary<int, byte[]>();
                 Log($"[EDA Protocol] 🎬 התחלת frame חדש: {frameNumber}");
             }
@@ -470,10 +473,10 @@ namespace MDSM22_Monitor
 
                     // Emit complete image
                     OnCompleteImageReceived?.Invoke(completeImage);
-
-                    // Clean up
-                    imageBuffers.Remove(frameNumber);
                 }
+
+                // Clean up
+                imageBuffers.Remove(frameNumber);
             }
             else
             {

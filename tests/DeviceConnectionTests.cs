@@ -125,14 +125,24 @@ namespace MDSM22_Monitor.Tests
             byte[] escaped = Frames.Escape(image.Concat(new byte[] { 0x3C, 0x10, 0x00 }).ToArray());
             int slice = escaped.Length / 3 + 1;
 
-            line.Send(new byte[] { 0x3C, 0xFF, 0xFF, 0xFF, 0x3E });
-            for (int part = 1; part <= 3; part++)
+            void SendImage(int frame)
             {
-                byte[] header = Encoding.ASCII.GetBytes($"10,7,{part},3,");
-                line.Send(Frames.Eda(header.Concat(escaped.Skip((part - 1) * slice).Take(slice)).ToArray()));
+                for (int part = 1; part <= 3; part++)
+                {
+                    byte[] header = Encoding.ASCII.GetBytes($"10,{frame},{part},3,");
+                    line.Send(Frames.Eda(header.Concat(escaped.Skip((part - 1) * slice).Take(slice)).ToArray()));
+                }
             }
 
+            line.Send(new byte[] { 0x3C, 0xFF, 0xFF, 0xFF, 0x3E });
+            // Frame 6 loses its part 2 on the line; its number comes round again after frame 7.
+            line.Send(Frames.Eda(Encoding.ASCII.GetBytes("10,6,1,3,AAAA")));
+            line.Send(Frames.Eda(Encoding.ASCII.GetBytes("10,6,3,3,AAAA")));
+            SendImage(7);
+
             Assert.Equal(image, PtyLine.Next(images));
+            PtyLine.Next(packets);
+            PtyLine.Next(packets);
             for (int part = 1; part <= 3; part++)
             {
                 EDAPacket packet = PtyLine.Next(packets);
@@ -140,6 +150,9 @@ namespace MDSM22_Monitor.Tests
                 Assert.Equal(part, packet.ImagePartNumber);
             }
             Assert.False(packets.TryTake(out _, PtyLine.Quiet));
+
+            SendImage(6);
+            Assert.Equal(image, PtyLine.Next(images));
         }
 
         [Fact]
