@@ -112,7 +112,9 @@ namespace MDSM22_Monitor
             {
                 int bytesToRead = serialPort.BytesToRead;
                 byte[] buffer = new byte[bytesToRead];
-                serialPort.Read(buffer, 0, bytesToRead);
+                // Read may return fewer bytes than were reported available; only those are data.
+                bytesToRead = serialPort.Read(buffer, 0, bytesToRead);
+                Array.Resize(ref buffer, bytesToRead);
 
                 // The counts are taken before AddRange so the log shows the buffer growth caused
                 // by this read.
