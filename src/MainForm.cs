@@ -774,12 +774,21 @@ namespace MDSM22_Monitor
             picMdsm.BorderStyle = BorderStyle.FixedSingle;
             if (lastMdsm22Image != null)
             {
-                using (MemoryStream ms = new MemoryStream(lastMdsm22Image))
+                // The bytes are kept even when they failed to decode on receipt, so a picture that
+                // still does not decode is left empty and its info below still shows.
+                try
                 {
-                    using (var img = Image.FromStream(ms))
+                    using (MemoryStream ms = new MemoryStream(lastMdsm22Image))
                     {
-                        picMdsm.Image = new Bitmap(img);
+                        using (var img = Image.FromStream(ms))
+                        {
+                            picMdsm.Image = new Bitmap(img);
+                        }
                     }
+                }
+                catch (Exception ex)
+                {
+                    Device_OnLog($"[🔗 MDSM-22] ❌ שגיאה בהצגת תמונה: {ex.Message}");
                 }
             }
             panel.Controls.Add(picMdsm, 0, 1);
@@ -790,12 +799,19 @@ namespace MDSM22_Monitor
             picEda.BorderStyle = BorderStyle.FixedSingle;
             if (lastEdaImage != null)
             {
-                using (MemoryStream ms = new MemoryStream(lastEdaImage))
+                try
                 {
-                    using (var img = Image.FromStream(ms))
+                    using (MemoryStream ms = new MemoryStream(lastEdaImage))
                     {
-                        picEda.Image = new Bitmap(img);
+                        using (var img = Image.FromStream(ms))
+                        {
+                            picEda.Image = new Bitmap(img);
+                        }
                     }
+                }
+                catch (Exception ex)
+                {
+                    Device_OnLog($"[🔗 EDA] ❌ שגיאה בהצגת תמונה: {ex.Message}");
                 }
             }
             panel.Controls.Add(picEda, 1, 1);
