@@ -3,6 +3,7 @@ using System.IO;
 using System.IO.Ports;
 using System.Windows.Forms;
 using System.Drawing;
+using System.Drawing.Imaging;
 
 namespace MDSM22_Monitor
 {
@@ -644,7 +645,7 @@ namespace MDSM22_Monitor
 
                 if (sfd.ShowDialog() == DialogResult.OK)
                 {
-                    picMdsm22.Image.Save(sfd.FileName);
+                    picMdsm22.Image.Save(sfd.FileName, ImageFormat.Jpeg);
                     Device_OnLog($"[🔗 MDSM-22] 📁 תמונה נשמרה ל: {sfd.FileName}");
                 }
             }
@@ -702,7 +703,7 @@ namespace MDSM22_Monitor
 
                 if (sfd.ShowDialog() == DialogResult.OK)
                 {
-                    picEda.Image.Save(sfd.FileName);
+                    picEda.Image.Save(sfd.FileName, ImageFormat.Jpeg);
                     Device_OnLog($"[🎧 EDA] 📁 תמונה נשמרה ל: {sfd.FileName}");
                 }
             }
@@ -870,8 +871,12 @@ namespace MDSM22_Monitor
             panel.Controls.Add(lblEdaInfo, 1, 2);
 
             compareForm.Controls.Add(panel);
-            // Shown modally, so the main form waits here until the compare window is closed.
+            // Shown modally, so the main form waits here until the compare window is closed; a
+            // closed modal form is not disposed on its own, nor are the Bitmaps copied into it.
             compareForm.ShowDialog();
+            picMdsm.Image?.Dispose();
+            picEda.Image?.Dispose();
+            compareForm.Dispose();
         }
 
         // ========================================
