@@ -22,7 +22,7 @@ namespace MDSM22_Monitor
         private List<byte> receiveBuffer = new List<byte>();
         /// <summary>
         /// Collects snapshot payloads across packets until the packet whose number equals the total
-        /// arrives, then is replaced with a fresh stream.
+        /// arrives, then is replaced with a fresh stream; packet 1 also starts a fresh one.
         /// </summary>
         private MemoryStream currentImageStream = new MemoryStream();
 
@@ -275,6 +275,13 @@ namespace MDSM22_Monitor
 
             Log($"📸 חבילת תמונה {packet.CurrentPackageNumber}/{packet.TotalPackages} ({packet.CurrentPackageDataSize} bytes)");
 
+            // Part 1 starts a new snapshot, so the parts of one that lost its last part are not
+            // joined into it.
+            if (packet.CurrentPackageNumber == 1)
+            {
+                currentImageStream = new MemoryStream();
+            }
+
             // Accumulate image data
             currentImageStream.Write(packet.ImageData, 0, packet.ImageData.Length);
             Log($"✅ סה\"כ נתונים: {currentImageStream.Length} bytes");
@@ -352,8 +359,8 @@ namespace MDSM22_Monitor
         }
 
         /// <summary>
-        /// Call this to discard a partly received snapshot, otherwise its bytes would be prepended
-        /// to the next one.
+        /// Call this to discard a partly received snapshot, otherwise its later parts would still be
+        /// joined into an image.
         /// </summary>
         public void ResetImageStream()
         {

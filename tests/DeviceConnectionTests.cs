@@ -61,6 +61,9 @@ namespace MDSM22_Monitor.Tests
             var images = PtyLine.Collect<byte[]>(h => device.OnSnapshotComplete += h);
             byte[] image = Frames.Jpeg(300);
 
+            // A snapshot whose last part is lost on the line.
+            line.Send(Frames.Snapshot(1, 2, new byte[] { 0xAA, 0xAA }));
+            PtyLine.Next(parts);
             for (int part = 1; part <= 3; part++)
             {
                 line.Send(Frames.Snapshot(part, 3, image.Skip((part - 1) * 100).Take(100).ToArray()));
@@ -85,10 +88,8 @@ namespace MDSM22_Monitor.Tests
             line.Send(Frames.Snapshot(1, 2, new byte[] { 0xAA, 0xAA }));
             PtyLine.Next(parts);
             device.ResetImageStream();
-            line.Send(Frames.Snapshot(1, 2, new byte[] { 0x01, 0x02 }));
             line.Send(Frames.Snapshot(2, 2, new byte[] { 0x03 }));
-            Assert.Equal(new byte[] { 0x01, 0x02, 0x03 }, PtyLine.Next(images));
-            PtyLine.Next(parts);
+            Assert.Equal(new byte[] { 0x03 }, PtyLine.Next(images));
             PtyLine.Next(parts);
 
             byte[] bad = Frames.Snapshot(1, 2, new byte[] { 0x01, 0x02 });
