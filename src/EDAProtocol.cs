@@ -249,7 +249,7 @@ namespace MDSM22_Monitor
             {
                 Log($"[EDA Protocol] מבנה החבילה: {packetData[0]:X2} {packetData[1]:X2} {packetData[2]:X2} {packetData[3]:X2} {packetData[4]:X2} {packetData[5]:X2}...");
 
-                edaPacket.PacketType = (byte)packetData[4]; // Packet type at position 4
+                edaPacket.PacketType = packetData[4]; // Packet type at position 4
 
                 // Check for multi-packet image header first
                 MultiPacketImageInfo multiPacketInfo = ParseMultiPacketImageHeader(packetData);

@@ -194,8 +194,8 @@ namespace MDSM22_Monitor
 
             // Maximum is set before Value because a ProgressBar rejects a Value outside
             // Minimum..Maximum, so a new larger part number needs the range widened first.
-            progressMdsm22.Maximum = (int)packet.TotalPackages;
-            progressMdsm22.Value = (int)packet.CurrentPackageNumber;
+            progressMdsm22.Maximum = packet.TotalPackages;
+            progressMdsm22.Value = packet.CurrentPackageNumber;
             lblMdsm22Progress.Text = $"תמונה: {packet.CurrentPackageNumber}/{packet.TotalPackages}";
         }
 
@@ -292,8 +292,8 @@ namespace MDSM22_Monitor
                 return;
             }
 
-            progressEda.Maximum = (int)packet.TotalPackages;
-            progressEda.Value = (int)packet.CurrentPackageNumber;
+            progressEda.Maximum = packet.TotalPackages;
+            progressEda.Value = packet.CurrentPackageNumber;
             lblEdaProgress.Text = $"תמונה: {packet.CurrentPackageNumber}/{packet.TotalPackages}";
         }
 
