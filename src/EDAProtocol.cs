@@ -178,11 +178,11 @@ namespace MDSM22_Monitor
                     switch (data[i + 1])
                     {
                         case 0x01: // 0x10 0x01 → 0x3C (STX escaped)
-                            result.Add(0x3C);
+                            result.Add(STX);
                             i++; // Skip next byte
                             break;
                         case 0x02: // 0x10 0x02 → 0x3E (ETX escaped)
-                            result.Add(0x3E);
+                            result.Add(ETX);
                             i++; // Skip next byte
                             break;
                         case 0x10: // 0x10 0x10 → 0x10 (ESC escaped)

@@ -83,7 +83,7 @@ namespace MDSM22_Monitor
                 int fullLength = 6 + (byte)(buffer[3] - 0x30);
                 bool isFullFrame = buffer.Length >= fullLength && buffer[fullLength - 1] == ETX_BASIC &&
                                    VerifyChecksum(buffer, 1, fullLength - 3, buffer[fullLength - 2]);
-                if (buffer.Length >= 5 && buffer[4] == 0x5F && !isFullFrame)
+                if (buffer.Length >= 5 && buffer[4] == ETX_BASIC && !isFullFrame)
                 {
                     Console.WriteLine("[DEBUG] Short status packet (5 bytes)");
 
@@ -119,7 +119,7 @@ namespace MDSM22_Monitor
                 if (dataLength < 0 || dataLength > 100)
                 {
                     Console.WriteLine($"[DEBUG] Invalid data length: {dataLength}, treating as short packet");
-                    if (buffer.Length >= 5 && buffer[4] == 0x5F)
+                    if (buffer.Length >= 5 && buffer[4] == ETX_BASIC)
                     {
                         byte[] shortPacket = new byte[5];
                         Array.Copy(buffer, 0, shortPacket, 0, 5);
@@ -618,7 +618,7 @@ namespace MDSM22_Monitor
         {
             // This four-byte frame has no length or checksum and mixes the snapshot STX and ETX
             // with the basic TYPE2.
-            return new byte[] { 0x5A, TYPE1, TYPE2_BASIC, ETX_SNAPSHOT };
+            return new byte[] { STX_SNAPSHOT, TYPE1, TYPE2_BASIC, ETX_SNAPSHOT };
         }
     }
 
