@@ -818,32 +818,32 @@ namespace MDSM22_Monitor
             panel.Controls.Add(picEda, 1, 1);
 
             // Info
-            var lblMdsmInfo = new TextBox();
-            lblMdsmInfo.Multiline = true;
-            lblMdsmInfo.Dock = DockStyle.Fill;
-            lblMdsmInfo.ReadOnly = true;
-            lblMdsmInfo.BackColor = Color.White;
+            var txtMdsmInfo = new TextBox();
+            txtMdsmInfo.Multiline = true;
+            txtMdsmInfo.Dock = DockStyle.Fill;
+            txtMdsmInfo.ReadOnly = true;
+            txtMdsmInfo.BackColor = Color.White;
             if (lastMdsm22Image != null)
             {
                 // The JPEG End line reuses this result, so it follows the same last-10-bytes rule.
                 bool complete = CheckImageCompleteness(lastMdsm22Image);
-                lblMdsmInfo.Text = $"גודל: {lastMdsm22Image.Length:N0} bytes\r\n" +
+                txtMdsmInfo.Text = $"גודל: {lastMdsm22Image.Length:N0} bytes\r\n" +
                                    $"זמן: {lastMdsm22ImageTime:HH:mm:ss.fff}\r\n" +
                                    $"שלמות: {(complete ? "✅ שלמה" : "❌ חתוכה")}\r\n" +
                                    $"JPEG Start: {(lastMdsm22Image.Length >= 2 && lastMdsm22Image[0] == 0xFF && lastMdsm22Image[1] == 0xD8 ? "✅" : "❌")}\r\n" +
                                    $"JPEG End: {(complete ? "✅" : "❌")}";
             }
-            panel.Controls.Add(lblMdsmInfo, 0, 2);
+            panel.Controls.Add(txtMdsmInfo, 0, 2);
 
-            var lblEdaInfo = new TextBox();
-            lblEdaInfo.Multiline = true;
-            lblEdaInfo.Dock = DockStyle.Fill;
-            lblEdaInfo.ReadOnly = true;
-            lblEdaInfo.BackColor = Color.White;
+            var txtEdaInfo = new TextBox();
+            txtEdaInfo.Multiline = true;
+            txtEdaInfo.Dock = DockStyle.Fill;
+            txtEdaInfo.ReadOnly = true;
+            txtEdaInfo.BackColor = Color.White;
             if (lastEdaImage != null)
             {
                 bool complete = CheckImageCompleteness(lastEdaImage);
-                lblEdaInfo.Text = $"גודל: {lastEdaImage.Length:N0} bytes\r\n" +
+                txtEdaInfo.Text = $"גודל: {lastEdaImage.Length:N0} bytes\r\n" +
                                   $"זמן: {lastEdaImageTime:HH:mm:ss.fff}\r\n" +
                                   $"שלמות: {(complete ? "✅ שלמה" : "❌ חתוכה")}\r\n" +
                                   $"JPEG Start: {(lastEdaImage.Length >= 2 && lastEdaImage[0] == 0xFF && lastEdaImage[1] == 0xD8 ? "✅" : "❌")}\r\n" +
@@ -858,17 +858,17 @@ namespace MDSM22_Monitor
                     // from DateTime.Now at receipt, not from the devices.
                     TimeSpan timeDiff = lastEdaImageTime - lastMdsm22ImageTime;
 
-                    lblEdaInfo.Text += $"\r\n\r\nהשוואה:\r\n" +
+                    txtEdaInfo.Text += $"\r\n\r\nהשוואה:\r\n" +
                                        $"הפרש גודל: {Math.Abs(sizeDiff):N0} bytes\r\n" +
                                        $"הפרש זמן: {timeDiff.TotalMilliseconds:F0} ms";
 
                     if (sizeDiff > 0)
-                        lblEdaInfo.Text += $"\r\n⚠️ EDA קטנה ב-{sizeDiff:N0} bytes";
+                        txtEdaInfo.Text += $"\r\n⚠️ EDA קטנה ב-{sizeDiff:N0} bytes";
                     else if (sizeDiff < 0)
-                        lblEdaInfo.Text += $"\r\n⚠️ EDA גדולה ב-{Math.Abs(sizeDiff):N0} bytes";
+                        txtEdaInfo.Text += $"\r\n⚠️ EDA גדולה ב-{Math.Abs(sizeDiff):N0} bytes";
                 }
             }
-            panel.Controls.Add(lblEdaInfo, 1, 2);
+            panel.Controls.Add(txtEdaInfo, 1, 2);
 
             compareForm.Controls.Add(panel);
             // Shown modally, so the main form waits here until the compare window is closed; a
