@@ -537,8 +537,7 @@ namespace MDSM22_Monitor
         /// </summary>
         private bool VerifyChecksum(byte[] buffer, int startIdx, int endIdx, byte receivedChecksum)
         {
-            byte calculated = CalculateChecksum(buffer, startIdx, endIdx);
-            return calculated == receivedChecksum;
+            return CalculateChecksum(buffer, startIdx, endIdx) == receivedChecksum;
         }
 
         /// <summary>
